@@ -49,10 +49,10 @@ internal static class Program
 
         if (parsed.ShowVersion)
         {
-            // When the process path is null, this falls back to the assembly location so the
-            // version can still be read.
+            // Read from the assembly: the native launcher that the process path names carries
+            // no version on every platform.
             Console.WriteLine("qb " + FileVersionInfo.GetVersionInfo(
-                Environment.ProcessPath ?? typeof(Program).Assembly.Location).ProductVersion);
+                typeof(Program).Assembly.Location).ProductVersion);
             return Done;
         }
 
