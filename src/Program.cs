@@ -49,8 +49,8 @@ internal static class Program
 
         if (parsed.ShowVersion)
         {
-            // Read from the assembly: the native launcher that the process path names carries
-            // no version on every platform.
+            // Read from the assembly: the native launcher that the process path names does not
+            // carry a version on every platform.
             Console.WriteLine("qb " + FileVersionInfo.GetVersionInfo(
                 typeof(Program).Assembly.Location).ProductVersion);
             return Done;
