@@ -28,10 +28,10 @@ public static class CommandPipe
     public static async Task<CommandResponse?> SendAsync(CommandRequest request, TimeSpan connectTimeout, TimeSpan replyTimeout)
     {
         await using var pipe = new NamedPipeClientStream(".", Name, PipeDirection.InOut, PipeOptions.Asynchronous);
-        using var reply = new CancellationTokenSource(replyTimeout);
         try
         {
-            await pipe.ConnectAsync(connectTimeout, reply.Token).ConfigureAwait(false);
+            await pipe.ConnectAsync(connectTimeout, default).ConfigureAwait(false);
+            using var reply = new CancellationTokenSource(replyTimeout);
             await pipe.WriteAsync(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(request) + "\n"), reply.Token).ConfigureAwait(false);
             string? line = await new StreamReader(pipe).ReadLineAsync(reply.Token).ConfigureAwait(false);
             return line == null ? null : JsonSerializer.Deserialize<CommandResponse>(line);
