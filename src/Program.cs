@@ -103,8 +103,7 @@ internal static class Program
         // stderr only for plain text, keeping JSON output clean.
         if (!response.Ok && !parsed.Json)
         {
-            string? reason = response.Error;
-            if (reason != null) Console.Error.WriteLine(reason);
+            if (response.Error != null) Console.Error.WriteLine(response.Error);
         }
 
         return response.Ok ? Done : Refused;
